@@ -48,6 +48,13 @@ public class SequenceSourceTests
         Assert.Equal(1, loser?.OneEightyCount);
         Assert.Equal((1, 1, 0, 2), (provider.WinnerKeyCount, provider.LoserKeyCount, provider.NineDartCount, provider.TotalSequences));
         Assert.Throws<InvalidOperationException>(() => JsonSequenceProvider.FromJson("null"));
+
+        // The 170 leg goes into bucket 1 of each winner pair, with or without nine-darters in the file.
+        var with170 = JsonSequenceProvider.FromJson(Json.Replace("\"nine_dart\": [],", """
+            "nine_dart": [], "one_seventy": [ { "darts": "T20,T20,T20", "type": "Scoring" },
+              { "darts": "T20,T20,T20", "type": "Scoring" }, { "darts": "T20,T20,Bull", "type": "Checkout" } ],
+            """));
+        Assert.Equal(170, with170.Pick170(new WinnerSequenceKey("AAA", "BBB", 1, false, 3), 0.5)?.CheckoutValue);
     }
 
     [Fact]

@@ -121,6 +121,10 @@ public class TennisTests
         Assert.Equal(new[] { 1, 2, 2, 1, 1, 2, 2, 1, 1, 2, 2, 1 }, first.Select(p => p.Server));
         var mirror = new Dictionary<string, string> { ["tl"] = "tr", ["tr"] = "tl", ["bl"] = "br", ["br"] = "bl" };
         Assert.Equal(first.Select(p => mirror[p.Location]), second.Select(p => p.Location));
+
+        // A lost tie-break: B has the seven points and the last one.
+        var lost = TennisGameFactory.GenerateTiebreakerSequence(6, 7, 1);
+        Assert.Equal((6, 7, 2), (lost.Count(p => p.Scorer == 1), lost.Count(p => p.Scorer == 2), lost[^1].Scorer));
     }
 
     [Theory]

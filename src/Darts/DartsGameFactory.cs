@@ -343,10 +343,10 @@ public static class DartsGameFactory
         int pB = Sigmoid(Logit(strengthB, 10000, 20, 0));
 
         int probBWinsMicro = Micro - probAWinsMicro;
-        int probUnderMicro = (int)((long)pA * probAWinsMicro + (long)pB * probBWinsMicro >> 20);
+        int probUnderMicro = (int)(((long)pA * probAWinsMicro + (long)pB * probBWinsMicro) / Micro);
         int probOverMicro = Micro - probUnderMicro;
 
-        return (probOverMicro, probUnderMicro);
+        return (probUnderMicro, probOverMicro);
     }
 
     private static int CalculateFirst3OverMicro(int strength)

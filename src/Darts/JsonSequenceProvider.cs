@@ -88,7 +88,7 @@ public class JsonSequenceProvider : IDartsSequenceProvider
 
         // ---- 170 checkout ----
         // Inject the same 170 sequence into bucket 1 of all winner cells.
-        if (file.OneSeventy != null && _nineDarts.Count > 0)
+        if (file.OneSeventy != null)
         {
             // One shared instance backs every injected key, so it must stay unmodified after
             // loading.

@@ -346,7 +346,7 @@ public static class TennisGameFactory
         }
 
         // Determine winner and loser
-        var winner = scoreA >= 6 ? 1 : 2;
+        var winner = scoreA >= scoreB ? 1 : 2;
         var loser = winner == 1 ? 2 : 1;
         var winnerScore = Math.Max(scoreA, scoreB);
         var loserScore = winner == 1 ? scoreB : scoreA;
