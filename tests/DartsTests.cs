@@ -40,11 +40,10 @@ public class DartsTests
             Assert.All(game.StringMarkets, m => Assert.Equal(1m, m.Selections.Sum(s => (decimal)s.Probability)));
             var winner = game.StringMarkets.Single(m => m.Kind == DartsConstants.DAR_WINNER).Selections;
             // The winner market is built from truncated millionths of the outcomes where A wins.
-            Assert.Equal(game.Probabilities.Where(p => p.Na > p.Nb).Sum(p => p.Probability),
-                winner.Single(s => s.Name == "1").Probability, 0.000001);
+            var winA = game.Probabilities.Where(p => p.Na > p.Nb).Sum(p => p.Probability);
+            Assert.Equal(winA, winner.Single(s => s.Name == "1").Probability, 0.000001);
             // Under is the winner-weighted sigmoid of (strength - 10000) * 0.0002, on the non-nine mass.
             static double Sig(int strength) => 1 / (1 + Math.Exp(-(strength - 10000) * 0.0002));
-            var winA = game.Probabilities.Where(p => p.Na > p.Nb).Sum(p => p.Probability);
             var nonNine = game.Probabilities.Where(p => p.Na > 3).Sum(p => p.Probability);
             var under = game.StringMarkets.Single(m => m.Kind == DartsConstants.DAR_COUO).Selections.Single(s => s.Name == "U");
             Assert.Equal(nonNine * (Sig(10200) * winA + Sig(9850) * (1 - winA)), under.Probability, 0.00001);
