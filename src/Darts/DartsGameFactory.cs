@@ -123,7 +123,7 @@ public static class DartsGameFactory
         Console.WriteLine($"Player A Strength: {sA}");
         Console.WriteLine($"Player B Strength: {sB}");
 
-        // 05_5: distribution over (Na, Nb) visit outcomes.
+        // Distribution over (Na, Nb) visit outcomes.
         var visitProvider = probabilityProvider ?? DefaultProbabilityProvider;
         // Index k-3 holds the chance of finishing in exactly k visits (k = 3..6). Whatever the
         // array does not cover, one minus its sum, is treated as "not finished within six visits".
@@ -212,7 +212,7 @@ public static class DartsGameFactory
     {
         var markets = new List<StringMarket>();
 
-        // Step 05_6: winner
+        // Winner
         int winnerProbAMicro = (int)(visitOutcomes.Where(x => x.Na == x.Nb + 1).Sum(x => x.Probability) * Micro);
         int winnerProbBMicro = Micro - winnerProbAMicro;
 
@@ -220,7 +220,7 @@ public static class DartsGameFactory
             ("1", winnerProbAMicro),
             ("2", winnerProbBMicro)));
 
-        // Step 05_8: 9-dart
+        // 9-dart
         double ninedartA = visitOutcomes.Where(x => x.Na == 3 && x.Nb == 2).Sum(x => x.Probability);
         double ninedartB = visitOutcomes.Where(x => x.Na == 3 && x.Nb == 3).Sum(x => x.Probability);
         int nineProbMicro = (int)((ninedartA + ninedartB) * Micro);
@@ -232,7 +232,7 @@ public static class DartsGameFactory
             ("Y", nineProbMicro),
             ("N", noNineProbMicro)));
 
-        // 09_2: 170 Checkout (suppressed)
+        // 170 Checkout (suppressed)
         const int probComaxMicro = 0;
         const int probNoComaxMicro = Micro;
 
@@ -240,11 +240,11 @@ public static class DartsGameFactory
             ("Y", probComaxMicro),
             ("N", probNoComaxMicro)));
 
-        // 05_9: checkout colour
+        // Checkout colour
         int nonNineMicro = Math.Max(0, Micro - nineProbMicro - probComaxMicro);
         int probCoColourRedMicro = CalculateCheckoutColourRedMicro(playerAStrength, playerBStrength, winnerProbAMicro);
 
-        // 09_1: nine-darters count as red; the rest is split by the colour model
+        // Nine-darters count as red; the rest is split by the colour model
         int mapCheckout80sProbMicro = nineProbMicro + probComaxMicro + (int)((long)nonNineMicro * probCoColourRedMicro / Micro);
         int probCoColourGreenMicro = Micro - mapCheckout80sProbMicro;
 
@@ -252,7 +252,7 @@ public static class DartsGameFactory
             ("RED", mapCheckout80sProbMicro),
             ("GREEN", probCoColourGreenMicro)));
 
-        // 05_10: checkout range
+        // Checkout range
         var (checkoutUnderMicro, checkoutOverMicro) = CalculateCheckoutRangeMicro(playerAStrength, playerBStrength, winnerProbAMicro);
         // The long cast keeps the product (up to 10^12) from overflowing int before the division.
         int probCoUnderMicro = (int)((long)nonNineMicro * checkoutUnderMicro / Micro);
@@ -262,7 +262,7 @@ public static class DartsGameFactory
             ("U", probCoUnderMicro),
             ("O", probCoOverMicro)));
 
-        // 5_11: win + checkout range (Standard Darts specific)
+        // Win + checkout range (Standard Darts specific)
         // P(1U) = (P(A wins) - P(A nine-dart)) * P(under)
         // P(1O) = P(A nine-dart) + (P(A wins) - P(A nine-dart)) * P(over)
         // P(2U) = (P(B wins) - P(B nine-dart)) * P(under)
@@ -280,7 +280,7 @@ public static class DartsGameFactory
             ("2U", probLUMicro),
             ("2O", probLOMicro)));
 
-        // 6_2: First 3-Darts Over/Under 100
+        // First 3-Darts Over/Under 100
         int probAFirst3OverMicro = CalculateFirst3OverMicro(playerAStrength);
         // A nine-darter always opens with a first visit of 180, so it counts fully as Over. Only
         // the remaining mass uses the strength model. Example: nine = 10000, model = 600000 gives
@@ -301,7 +301,7 @@ public static class DartsGameFactory
             ("O", probB1st3OMicro)));
 
 
-        // 6_3: One-Eighties (0, 1, 2+)
+        // One-Eighties (0, 1, 2+)
         var (probP1_0, probP1_1, probP2p) = Calculate180Micro(playerAStrength, playerBStrength);
         // The 0 and 1 buckets are scaled by the no-nine share. The nine-dart share falls into 2+
         // through the remainder.
@@ -338,7 +338,7 @@ public static class DartsGameFactory
 
     private static (int ProbUnderMicro, int ProbOverMicro) CalculateCheckoutRangeMicro(int strengthA, int strengthB, int probAWinsMicro)
     {
-        // 6_1: Under/Over
+        // Under/Over
         int pA = Sigmoid(Logit(strengthA, 10000, 20, 0));
         int pB = Sigmoid(Logit(strengthB, 10000, 20, 0));
 
@@ -351,14 +351,14 @@ public static class DartsGameFactory
 
     private static int CalculateFirst3OverMicro(int strength)
     {
-        // 6_2: First 3 Overs
+        // First 3 Overs
         int pOverMicro = Sigmoid(Logit(strength, 10000, 76, 0));
         return pOverMicro;
     }
 
     private static int CalculateCheckoutColourRedMicro(int strengthA, int strengthB, int probAWinsMicro)
     {
-        // 9_5: Colour (Checkout Red)
+        // Colour (Checkout Red)
         int probBWinsMicro = Micro - probAWinsMicro;
         int pA = Sigmoid(Logit(strengthA, 10000, 16, 16 * Micro / 100));
         int pB = Sigmoid(Logit(strengthB, 10000, 16, 16 * Micro / 100));
@@ -381,11 +381,10 @@ public static class DartsGameFactory
             }
         }
 
-        // 05_5 probability insertion happens earlier.
         // Resolve sampled decimals onto the same 6dp grid used by published sogei outcomes.
         randomNumbers = MarketRounding.SnapToSixDp(randomNumbers);
 
-        // Step 05_6: Determine winner (reusable across steps)
+        // Determine winner
         decimal cumulative = 0m;
         var randomNumberOutcomes = (decimal)randomNumbers[0];
         // If the draw is at or above the rounded cumulative total, the last listed pair is chosen.
@@ -449,7 +448,7 @@ public static class DartsGameFactory
         {
             is170 = false;
 
-            // Sequential Condition 4: Under/Over (Standard Darts specific)
+            // Under/Over (Standard Darts specific)
             // conditional on non-nine and non-comax
             double con76UnderDenominator = game.StringMarkets.First(m => m.Kind == "DAR_COUO").Selections.First(s => s.Name == "U").Probability;
             // Under is divided by the non-nine, non-170 mass so the draw is conditional on this
