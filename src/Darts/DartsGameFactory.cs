@@ -242,15 +242,15 @@ public static class DartsGameFactory
 
         // Checkout colour
         int nonNineMicro = Math.Max(0, Micro - nineProbMicro - probComaxMicro);
-        int probCoColourRedMicro = CalculateCheckoutColourRedMicro(playerAStrength, playerBStrength, winnerProbAMicro);
+        int checkoutRedMicro = CalculateCheckoutColourRedMicro(playerAStrength, playerBStrength, winnerProbAMicro);
 
         // Nine-darters count as red; the rest is split by the colour model
-        int mapCheckout80sProbMicro = nineProbMicro + probComaxMicro + (int)((long)nonNineMicro * probCoColourRedMicro / Micro);
-        int probCoColourGreenMicro = Micro - mapCheckout80sProbMicro;
+        int probCoRedMicro = nineProbMicro + probComaxMicro + (int)((long)nonNineMicro * checkoutRedMicro / Micro);
+        int probCoGreenMicro = Micro - probCoRedMicro;
 
         markets.Add(BuildSogeiMarket("DAR_COCOLOUR",
-            ("RED", mapCheckout80sProbMicro),
-            ("GREEN", probCoColourGreenMicro)));
+            ("RED", probCoRedMicro),
+            ("GREEN", probCoGreenMicro)));
 
         // Checkout range
         var (checkoutUnderMicro, checkoutOverMicro) = CalculateCheckoutRangeMicro(playerAStrength, playerBStrength, winnerProbAMicro);
@@ -386,7 +386,7 @@ public static class DartsGameFactory
 
         // Determine winner
         decimal cumulative = 0m;
-        var randomNumberOutcomes = (decimal)randomNumbers[0];
+        var randomOutcome = (decimal)randomNumbers[0];
         // If the draw is at or above the rounded cumulative total, the last listed pair is chosen.
         ProbabilityItem selectedOutcome = game.Probabilities.Last();
         foreach (var outcome in game.Probabilities)
@@ -394,7 +394,7 @@ public static class DartsGameFactory
             // Each probability is rounded before it is accumulated, so the thresholds are sums of
             // published 6dp values rather than raw doubles.
             cumulative += Math.Round((decimal)outcome.Probability, 6, MidpointRounding.AwayFromZero);
-            if (randomNumberOutcomes < cumulative)
+            if (randomOutcome < cumulative)
             {
                 selectedOutcome = outcome;
                 break;
@@ -405,18 +405,18 @@ public static class DartsGameFactory
         game.VisitOutcomeB = selectedOutcome.Nb;
         game.Winner = selectedOutcome.Na > selectedOutcome.Nb ? 1 : 2;
 
-        bool is180 = ((selectedOutcome.Na == 3 && selectedOutcome.Nb == 2) || (selectedOutcome.Na == 3 && selectedOutcome.Nb == 3));
-        double probNinedartDenominator = game.Probabilities.Where(x => (x.Na == 3 && x.Nb == 2) || (x.Na == 3 && x.Nb == 3)).Sum(x => x.Probability);
-        double probNonNineNum = 1.0 - probNinedartDenominator;
-        double probComaxDenom = game.StringMarkets.First(m => m.Kind == "DAR_COMAX").Selections.First(s => s.Name == "Y").Probability;
-        double probNonNineDenom = Math.Max(0.0, 1.0 - probNinedartDenominator - probComaxDenom);
+        bool isNineDarter = ((selectedOutcome.Na == 3 && selectedOutcome.Nb == 2) || (selectedOutcome.Na == 3 && selectedOutcome.Nb == 3));
+        double probNineDart = game.Probabilities.Where(x => (x.Na == 3 && x.Nb == 2) || (x.Na == 3 && x.Nb == 3)).Sum(x => x.Probability);
+        double probNonNine = 1.0 - probNineDart;
+        double probComax = game.StringMarkets.First(m => m.Kind == "DAR_COMAX").Selections.First(s => s.Name == "Y").Probability;
+        double probNonNineDenom = Math.Max(0.0, 1.0 - probNineDart - probComax);
 
         string checkoutRange;
         string checkoutColour;
         bool is170;
         int oneEightyCount;
 
-        if (is180)
+        if (isNineDarter)
         {
             // Nine-darter: over, red, two 180s and the winner's first three darts over 100.
             checkoutRange = "O";
@@ -427,20 +427,20 @@ public static class DartsGameFactory
             if (game.Winner == 1)
             {
                 game.PlayerAFirst3Over100 = true;
-                double firstOverDenominatorB = game.StringMarkets.First(m => m.Kind == "DAR_B1ST3").Selections.First(s => s.Name == "O").Probability;
-                double winProbB = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 3).Sum(x => x.Probability);
+                double probFirst3OverB = game.StringMarkets.First(m => m.Kind == "DAR_B1ST3").Selections.First(s => s.Name == "O").Probability;
+                double nineDartProbB = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 3).Sum(x => x.Probability);
                 // The loser's Over chance is made conditional on there being no nine-dart finish
                 // for them: (P(O) - nine) / (1 - nine). When nine is near 1, the unconditional
                 // value is used.
-                double condFirstB = (1.0 - winProbB) > 1e-12 ? Math.Clamp((firstOverDenominatorB - winProbB) / (1.0 - winProbB), 0, 1) : firstOverDenominatorB;
+                double condFirstB = (1.0 - nineDartProbB) > 1e-12 ? Math.Clamp((probFirst3OverB - nineDartProbB) / (1.0 - nineDartProbB), 0, 1) : probFirst3OverB;
                 game.PlayerBFirst3Over100 = (decimal)randomNumbers[5] < Math.Round((decimal)condFirstB, 6, MidpointRounding.AwayFromZero);
             }
             else
             {
                 game.PlayerBFirst3Over100 = true;
-                double firstOverDenominatorA = game.StringMarkets.First(m => m.Kind == "DAR_A1ST3").Selections.First(s => s.Name == "O").Probability;
-                double winProbA = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 2).Sum(x => x.Probability);
-                double condFirstA = (1.0 - winProbA) > 1e-12 ? Math.Clamp((firstOverDenominatorA - winProbA) / (1.0 - winProbA), 0, 1) : firstOverDenominatorA;
+                double probFirst3OverA = game.StringMarkets.First(m => m.Kind == "DAR_A1ST3").Selections.First(s => s.Name == "O").Probability;
+                double nineDartProbA = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 2).Sum(x => x.Probability);
+                double condFirstA = (1.0 - nineDartProbA) > 1e-12 ? Math.Clamp((probFirst3OverA - nineDartProbA) / (1.0 - nineDartProbA), 0, 1) : probFirst3OverA;
                 game.PlayerAFirst3Over100 = (decimal)randomNumbers[4] < Math.Round((decimal)condFirstA, 6, MidpointRounding.AwayFromZero);
             }
         }
@@ -450,36 +450,36 @@ public static class DartsGameFactory
 
             // Under/Over (Standard Darts specific)
             // conditional on non-nine and non-comax
-            double con76UnderDenominator = game.StringMarkets.First(m => m.Kind == "DAR_COUO").Selections.First(s => s.Name == "U").Probability;
+            double probUnder = game.StringMarkets.First(m => m.Kind == "DAR_COUO").Selections.First(s => s.Name == "U").Probability;
             // Under is divided by the non-nine, non-170 mass so the draw is conditional on this
             // branch.
-            double cond76Under = probNonNineDenom > 1e-12 ? Math.Clamp(con76UnderDenominator / probNonNineDenom, 0, 1) : con76UnderDenominator;
-            checkoutRange = (decimal)randomNumbers[1] < Math.Round((decimal)cond76Under, 6, MidpointRounding.AwayFromZero) ? "U" : "O";
+            double condUnder = probNonNineDenom > 1e-12 ? Math.Clamp(probUnder / probNonNineDenom, 0, 1) : probUnder;
+            checkoutRange = (decimal)randomNumbers[1] < Math.Round((decimal)condUnder, 6, MidpointRounding.AwayFromZero) ? "U" : "O";
 
             // Colour conditional on non-nine and non-comax
-            double coConRedDenominator = game.StringMarkets.First(m => m.Kind == "DAR_COCOLOUR").Selections.First(s => s.Name == "RED").Probability;
+            double probRed = game.StringMarkets.First(m => m.Kind == "DAR_COCOLOUR").Selections.First(s => s.Name == "RED").Probability;
             // The nine-dart share built into RED is removed before conditioning, since it cannot
             // occur here.
-            double cond9d18dRed = probNonNineDenom > 1e-12 ? Math.Clamp((coConRedDenominator - probNinedartDenominator) / probNonNineDenom, 0, 1) : coConRedDenominator;
-            checkoutColour = (decimal)randomNumbers[2] < Math.Round((decimal)cond9d18dRed, 6, MidpointRounding.AwayFromZero) ? "RED" : "GREEN";
+            double condRed = probNonNineDenom > 1e-12 ? Math.Clamp((probRed - probNineDart) / probNonNineDenom, 0, 1) : probRed;
+            checkoutColour = (decimal)randomNumbers[2] < Math.Round((decimal)condRed, 6, MidpointRounding.AwayFromZero) ? "RED" : "GREEN";
 
             // First 3 Overs (PlayerA then PlayerB)
-            double firstOverDenominatorA = game.StringMarkets.First(m => m.Kind == "DAR_A1ST3").Selections.First(s => s.Name == "O").Probability;
-            double winProbA = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 2).Sum(x => x.Probability);
-            double condFirstA = (1.0 - winProbA) > 1e-12 ? Math.Clamp((firstOverDenominatorA - winProbA) / (1.0 - winProbA), 0, 1) : firstOverDenominatorA;
+            double probFirst3OverA = game.StringMarkets.First(m => m.Kind == "DAR_A1ST3").Selections.First(s => s.Name == "O").Probability;
+            double nineDartProbA = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 2).Sum(x => x.Probability);
+            double condFirstA = (1.0 - nineDartProbA) > 1e-12 ? Math.Clamp((probFirst3OverA - nineDartProbA) / (1.0 - nineDartProbA), 0, 1) : probFirst3OverA;
             game.PlayerAFirst3Over100 = (decimal)randomNumbers[4] < Math.Round((decimal)condFirstA, 6, MidpointRounding.AwayFromZero);
 
-            double firstOverDenominatorB = game.StringMarkets.First(m => m.Kind == "DAR_B1ST3").Selections.First(s => s.Name == "O").Probability;
-            double winProbB = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 3).Sum(x => x.Probability);
-            double condFirstB = (1.0 - winProbB) > 1e-12 ? Math.Clamp((firstOverDenominatorB - winProbB) / (1.0 - winProbB), 0, 1) : firstOverDenominatorB;
+            double probFirst3OverB = game.StringMarkets.First(m => m.Kind == "DAR_B1ST3").Selections.First(s => s.Name == "O").Probability;
+            double nineDartProbB = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 3).Sum(x => x.Probability);
+            double condFirstB = (1.0 - nineDartProbB) > 1e-12 ? Math.Clamp((probFirst3OverB - nineDartProbB) / (1.0 - nineDartProbB), 0, 1) : probFirst3OverB;
             game.PlayerBFirst3Over100 = (decimal)randomNumbers[5] < Math.Round((decimal)condFirstB, 6, MidpointRounding.AwayFromZero);
 
             // 180 count conditional on non-nine
             var market180 = game.StringMarkets.First(m => m.Kind == "DAR_180S");
-            double om180 = market180.Selections.First(s => s.Name == "0").Probability;
-            double om1_for_payout = market180.Selections.First(s => s.Name == "1").Probability;
-            double cond180_0 = probNonNineNum > 1e-12 ? Math.Clamp(om180 / probNonNineNum, 0, 1) : 0;
-            double cond180_1 = probNonNineNum > 1e-12 ? Math.Clamp(om1_for_payout / probNonNineNum, 0, 1) : 0;
+            double prob180_0 = market180.Selections.First(s => s.Name == "0").Probability;
+            double prob180_1 = market180.Selections.First(s => s.Name == "1").Probability;
+            double cond180_0 = probNonNine > 1e-12 ? Math.Clamp(prob180_0 / probNonNine, 0, 1) : 0;
+            double cond180_1 = probNonNine > 1e-12 ? Math.Clamp(prob180_1 / probNonNine, 0, 1) : 0;
             // If the two conditional shares exceed 1 together, both are scaled down proportionally
             // so 2+ is never negative.
             if (cond180_0 + cond180_1 > 1) { double s = 1.0 / (cond180_0 + cond180_1); cond180_0 *= s; cond180_1 *= s; }
@@ -505,7 +505,7 @@ public static class DartsGameFactory
 
         // All three sequence picks share randomNumbers[7]. A null result leaves the drawn visit
         // counts and the computed checkout value in place.
-        VisitSequence? winnerSequence = is180
+        VisitSequence? winnerSequence = isNineDarter
             ? DartsSequenceData.PickNineDart(winnerCode, loserCode, randomNumbers[7])
             : is170
                 ? DartsSequenceData.Pick170(new WinnerSequenceKey(winnerCode, loserCode, 1, winnerFirst3Over, finalWinnerVisits), randomNumbers[7])
@@ -539,7 +539,7 @@ public static class DartsGameFactory
             new LoserSequenceKey(loserCode, winnerCode, loserFirst3Over, loserOneEightyCount, loserVisitCount),
             randomNumbers[7]);
 
-        game.CheckoutValue = is180 ? 141 : (is170 ? 170 : (checkoutOver ? 80 : 32));
+        game.CheckoutValue = isNineDarter ? 141 : (is170 ? 170 : (checkoutOver ? 80 : 32));
         game.BounceOccurred = false;
         game.CheckoutRange = checkoutRange;
         game.Is170Checkout = is170;

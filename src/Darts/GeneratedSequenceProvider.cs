@@ -34,25 +34,25 @@ public class GeneratedSequenceProvider : IDartsSequenceProvider
         {
             // The 170 sequence is built once and the same instance is shared by every injected
             // key, so nothing may mutate it per match.
-            var ninetySeq = BuildFromTuples(DartsSequenceDataGenerated.OneSeventy);
+            var oneSeventySeq = BuildFromTuples(DartsSequenceDataGenerated.OneSeventy);
             // The injected keys use the 170 sequence's own visit count, so a lookup only reaches
             // it when its visit count lands within two of this value.
-            int ninetyVisits = ninetySeq.Visits.Count;
+            int oneSeventyVisits = oneSeventySeq.Visits.Count;
 
             // Only thrower/opponent pairs that appear in the winner table receive the 170
             // sequence; pairs with only loser or nine-dart data get none.
             var cellsPresent = DartsSequenceDataGenerated.Winners.Keys
-                .Select(k => (k.Item1, k.Item2))
+                .Select(k => (k.Thrower, k.Opponent))
                 .Distinct();
 
             foreach (var (thrower, opponent) in cellsPresent)
             {
                 // Both values of the over-100 flag are filled so the 170 sequence is found
                 // whichever flag the caller passes.
-                foreach (bool hv in new[] { true, false })
+                foreach (bool first3Over100 in new[] { true, false })
                 {
-                    var key = new WinnerSequenceKey(thrower, opponent, 1, hv, ninetyVisits);
-                    _winners[key] = new List<VisitSequence> { ninetySeq };
+                    var key = new WinnerSequenceKey(thrower, opponent, 1, first3Over100, oneSeventyVisits);
+                    _winners[key] = new List<VisitSequence> { oneSeventySeq };
                 }
             }
         }
@@ -62,8 +62,8 @@ public class GeneratedSequenceProvider : IDartsSequenceProvider
         {
             // This loop runs after the 170 injection, so a real bucket-1 entry with the same visit
             // count replaces the injected list rather than being merged with it.
-            var (thrower, opponent, bucket, hv, vc) = kvp.Key;
-            var key = new WinnerSequenceKey(thrower, opponent, bucket, hv, vc);
+            var (thrower, opponent, bucket, first3Over100, visitCount) = kvp.Key;
+            var key = new WinnerSequenceKey(thrower, opponent, bucket, first3Over100, visitCount);
             _winners[key] = kvp.Value
                 .Select(BuildFromTuples)
                 .ToList();
@@ -72,8 +72,8 @@ public class GeneratedSequenceProvider : IDartsSequenceProvider
         // ---- Losers ----
         foreach (var kvp in DartsSequenceDataGenerated.Losers)
         {
-            var (thrower, opponent, hv, e80cnt, vc) = kvp.Key;
-            var key = new LoserSequenceKey(thrower, opponent, hv, e80cnt, vc);
+            var (thrower, opponent, first3Over100, oneEightyCount, visitCount) = kvp.Key;
+            var key = new LoserSequenceKey(thrower, opponent, first3Over100, oneEightyCount, visitCount);
             _losers[key] = kvp.Value.Select(BuildFromTuples).ToList();
         }
     }

@@ -11,7 +11,7 @@ public class JsonSequenceProvider : IDartsSequenceProvider
 {
     private readonly Dictionary<WinnerSequenceKey, List<VisitSequence>> _winners = new();
     private readonly Dictionary<LoserSequenceKey, List<VisitSequence>> _losers = new();
-    private readonly Dictionary<(string, string), VisitSequence> _nineDarts = new();
+    private readonly Dictionary<(string winner, string loser), VisitSequence> _nineDarts = new();
 
     // ------------------------------------------------------------------
     // JSON DTOs
@@ -92,21 +92,21 @@ public class JsonSequenceProvider : IDartsSequenceProvider
         {
             // One shared instance backs every injected key, so it must stay unmodified after
             // loading.
-            var ninetySeq = BuildSeq(file.OneSeventy);
-            int ninetyVisits = ninetySeq.Visits.Count;
+            var oneSeventySeq = BuildSeq(file.OneSeventy);
+            int oneSeventyVisits = oneSeventySeq.Visits.Count;
 
             // Only pairs present in the winners list receive the 170; loser-only pairs get none.
             var cells = file.Winners
                 .Select(w => (w.Thrower, w.Opponent))
                 .Distinct();
-            foreach (var (t, o) in cells)
+            foreach (var (thrower, opponent) in cells)
             {
-                foreach (bool hv in new[] { true, false })
+                foreach (bool first3Over100 in new[] { true, false })
                 {
                     // The key's visit count is the 170 sequence's own length, so winner lookups
                     // reach it only within two visits of that count.
-                    var k = new WinnerSequenceKey(t, o, 1, hv, ninetyVisits);
-                    _winners[k] = new List<VisitSequence> { ninetySeq };
+                    var k = new WinnerSequenceKey(thrower, opponent, 1, first3Over100, oneSeventyVisits);
+                    _winners[k] = new List<VisitSequence> { oneSeventySeq };
                 }
             }
         }
@@ -193,7 +193,7 @@ public class JsonSequenceProvider : IDartsSequenceProvider
             return exact;
 
         var fallback = _nineDarts
-            .Where(kvp => kvp.Key.Item1 == winnerCode)
+            .Where(kvp => kvp.Key.winner == winnerCode)
             .Select(kvp => kvp.Value)
             .ToList();
         if (fallback.Count > 0)

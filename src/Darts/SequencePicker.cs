@@ -52,9 +52,7 @@ internal static class SequencePicker
     public static VisitSequence BuildSequence(IEnumerable<(string[] Ids, string Darts, VisitType Type)> visits)
     {
         var visitList = new List<DartsVisit>();
-        // Starts at zero and adds each visit's score, so it holds points scored before the visit,
-        // not points left.
-        int remaining = 0;
+        int previousTotal = 0;
         int visitNum = 0;
         foreach (var (ids, darts, type) in visits)
         {
@@ -62,9 +60,9 @@ internal static class SequencePicker
             var parts = darts.Split(',');
 
             // Visit numbers are one-based and follow input order.
-            var v = DartsVisit.Create(++visitNum, 0, remaining, parts, type, ids);
+            var v = DartsVisit.Create(++visitNum, 0, previousTotal, parts, type, ids);
             visitList.Add(v);
-            remaining += v.VisitScore;
+            previousTotal += v.VisitScore;
         }
 
         return new VisitSequence
