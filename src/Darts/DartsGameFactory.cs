@@ -79,12 +79,9 @@ public static class DartsGameFactory
 
         for (int i = 0; i < selections.Length; i++)
         {
-            var tuple = selections[i];
-            var name = tuple.Name;
-            var prob = tuple.ProbMicro;
             // Selections are numbered from 1 in argument order, so the order passed in fixes each
             // selection's position.
-            MarketRounding.AddSelectionFromDecimal(market, name, (decimal)prob / Micro, i + 1);
+            MarketRounding.AddSelectionFromDecimal(market, selections[i].Name, (decimal)selections[i].ProbMicro / Micro, i + 1);
         }
 
         MarketRounding.RoundMarketSogei6dp(market);
@@ -142,15 +139,13 @@ public static class DartsGameFactory
             if (Na == Nb)
             {
                 // Equal visits — B wins.
-                double prB = probB1[Na - 3];
+                double prB = probB1[Na - MinVisitsPerPlayer];
                 double sumProbATail = 0;
                 for (int k = Na + 1; k <= MaxVisitsPerPlayer; k++)
                 {
-                    sumProbATail += probA1[k - 3];
+                    sumProbATail += probA1[k - MinVisitsPerPlayer];
                 }
-                double sumProbA = probA1.Sum();
-                var probATail = 1 - sumProbA;
-                sumProbATail += probATail;
+                sumProbATail += 1 - probA1.Sum();
                 // B finishing on visit Na needs A not to have finished by then. That is A
                 // finishing later (k > Na) or beyond six visits.
                 p = sumProbATail * prB;
@@ -158,15 +153,13 @@ public static class DartsGameFactory
             else
             {
                 // Unequal visits — A wins.
-                double prA = probA1[Na - 3];
+                double prA = probA1[Na - MinVisitsPerPlayer];
                 double sumProbBTail = 0;
                 for (int k = Nb + 1; k <= MaxVisitsPerPlayer; k++)
                 {
-                    sumProbBTail += probB1[k - 3];
+                    sumProbBTail += probB1[k - MinVisitsPerPlayer];
                 }
-                double sumProbB = probB1.Sum();
-                var probBTail = 1 - sumProbB;
-                sumProbBTail += probBTail;
+                sumProbBTail += 1 - probB1.Sum();
                 // Example: prA = 0.2 and B finishing after Nb is 0.5 gives p = 0.1.
                 p = prA * sumProbBTail;
             }
@@ -216,7 +209,7 @@ public static class DartsGameFactory
         int winnerProbAMicro = (int)(visitOutcomes.Where(x => x.Na == x.Nb + 1).Sum(x => x.Probability) * Micro);
         int winnerProbBMicro = Micro - winnerProbAMicro;
 
-        markets.Add(BuildSogeiMarket("DAR_WINNER",
+        markets.Add(BuildSogeiMarket(DartsConstants.DAR_WINNER,
             ("1", winnerProbAMicro),
             ("2", winnerProbBMicro)));
 
@@ -228,7 +221,7 @@ public static class DartsGameFactory
         int ninedartAProbMicro = (int)(ninedartA * Micro);
         int ninedartBProbMicro = (int)(ninedartB * Micro);
 
-        markets.Add(BuildSogeiMarket("DAR_NINE",
+        markets.Add(BuildSogeiMarket(DartsConstants.DAR_NINE,
             ("Y", nineProbMicro),
             ("N", noNineProbMicro)));
 
@@ -236,7 +229,7 @@ public static class DartsGameFactory
         const int probComaxMicro = 0;
         const int probNoComaxMicro = Micro;
 
-        markets.Add(BuildSogeiMarket("DAR_COMAX",
+        markets.Add(BuildSogeiMarket(DartsConstants.DAR_COMAX,
             ("Y", probComaxMicro),
             ("N", probNoComaxMicro)));
 
@@ -248,7 +241,7 @@ public static class DartsGameFactory
         int probCoRedMicro = nineProbMicro + probComaxMicro + (int)((long)nonNineMicro * checkoutRedMicro / Micro);
         int probCoGreenMicro = Micro - probCoRedMicro;
 
-        markets.Add(BuildSogeiMarket("DAR_COCOLOUR",
+        markets.Add(BuildSogeiMarket(DartsConstants.DAR_COCOLOUR,
             ("RED", probCoRedMicro),
             ("GREEN", probCoGreenMicro)));
 
@@ -258,7 +251,7 @@ public static class DartsGameFactory
         int probCoUnderMicro = (int)((long)nonNineMicro * checkoutUnderMicro / Micro);
         int probCoOverMicro = Micro - probCoUnderMicro;
 
-        markets.Add(BuildSogeiMarket("DAR_COUO",
+        markets.Add(BuildSogeiMarket(DartsConstants.DAR_COUO,
             ("U", probCoUnderMicro),
             ("O", probCoOverMicro)));
 
@@ -274,7 +267,7 @@ public static class DartsGameFactory
         // the other three.
         int probLOMicro = Micro - probWUMicro - probWOMicro - probLUMicro;
 
-        markets.Add(BuildSogeiMarket("DAR_WINCOUO",
+        markets.Add(BuildSogeiMarket(DartsConstants.DAR_WINCOUO,
             ("1U", probWUMicro),
             ("1O", probWOMicro),
             ("2U", probLUMicro),
@@ -288,7 +281,7 @@ public static class DartsGameFactory
         int probA1st3OMicro = ninedartAProbMicro + (int)((long)(Micro - ninedartAProbMicro) * probAFirst3OverMicro / Micro);
         int probA1st3UMicro = Micro - probA1st3OMicro;
 
-        markets.Add(BuildSogeiMarket("DAR_A1ST3",
+        markets.Add(BuildSogeiMarket(DartsConstants.DAR_A1ST3,
             ("U", probA1st3UMicro),
             ("O", probA1st3OMicro)));
 
@@ -296,7 +289,7 @@ public static class DartsGameFactory
         int probB1st3OMicro = ninedartBProbMicro + (int)((long)(Micro - ninedartBProbMicro) * probBFirst3OverMicro / Micro);
         int probB1st3UMicro = Micro - probB1st3OMicro;
 
-        markets.Add(BuildSogeiMarket("DAR_B1ST3",
+        markets.Add(BuildSogeiMarket(DartsConstants.DAR_B1ST3,
             ("U", probB1st3UMicro),
             ("O", probB1st3OMicro)));
 
@@ -309,7 +302,7 @@ public static class DartsGameFactory
         int probP1_1Micro = (int)((long)noNineProbMicro * probP1_1 / Micro);
         int probP1_2pMicro = Micro - probP1_0Micro - probP1_1Micro;
 
-        markets.Add(BuildSogeiMarket("DAR_180S",
+        markets.Add(BuildSogeiMarket(DartsConstants.DAR_180S,
             ("0", probP1_0Micro),
             ("1", probP1_1Micro),
             ("2+", probP1_2pMicro)));
@@ -352,8 +345,7 @@ public static class DartsGameFactory
     private static int CalculateFirst3OverMicro(int strength)
     {
         // First 3 Overs
-        int pOverMicro = Sigmoid(Logit(strength, 10000, 76, 0));
-        return pOverMicro;
+        return Sigmoid(Logit(strength, 10000, 76, 0));
     }
 
     private static int CalculateCheckoutColourRedMicro(int strengthA, int strengthB, int probAWinsMicro)
@@ -362,8 +354,7 @@ public static class DartsGameFactory
         int probBWinsMicro = Micro - probAWinsMicro;
         int pA = Sigmoid(Logit(strengthA, 10000, 16, 16 * Micro / 100));
         int pB = Sigmoid(Logit(strengthB, 10000, 16, 16 * Micro / 100));
-        int probRedMicro = (int)(((long)pA * probAWinsMicro + (long)pB * probBWinsMicro) / Micro);
-        return probRedMicro;
+        return (int)(((long)pA * probAWinsMicro + (long)pB * probBWinsMicro) / Micro);
     }
 
     public static (int nA, int nB) DetermineResult(DartsGame game, double[]? randomNumbers = null)
@@ -408,7 +399,7 @@ public static class DartsGameFactory
         bool isNineDarter = ((selectedOutcome.Na == 3 && selectedOutcome.Nb == 2) || (selectedOutcome.Na == 3 && selectedOutcome.Nb == 3));
         double probNineDart = game.Probabilities.Where(x => (x.Na == 3 && x.Nb == 2) || (x.Na == 3 && x.Nb == 3)).Sum(x => x.Probability);
         double probNonNine = 1.0 - probNineDart;
-        double probComax = game.StringMarkets.First(m => m.Kind == "DAR_COMAX").Selections.First(s => s.Name == "Y").Probability;
+        double probComax = game.StringMarkets.First(m => m.Kind == DartsConstants.DAR_COMAX).Selections.First(s => s.Name == "Y").Probability;
         double probNonNineDenom = Math.Max(0.0, 1.0 - probNineDart - probComax);
 
         string checkoutRange;
@@ -427,7 +418,7 @@ public static class DartsGameFactory
             if (game.Winner == 1)
             {
                 game.PlayerAFirst3Over100 = true;
-                double probFirst3OverB = game.StringMarkets.First(m => m.Kind == "DAR_B1ST3").Selections.First(s => s.Name == "O").Probability;
+                double probFirst3OverB = game.StringMarkets.First(m => m.Kind == DartsConstants.DAR_B1ST3).Selections.First(s => s.Name == "O").Probability;
                 double nineDartProbB = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 3).Sum(x => x.Probability);
                 // The loser's Over chance is made conditional on there being no nine-dart finish
                 // for them: (P(O) - nine) / (1 - nine). When nine is near 1, the unconditional
@@ -438,7 +429,7 @@ public static class DartsGameFactory
             else
             {
                 game.PlayerBFirst3Over100 = true;
-                double probFirst3OverA = game.StringMarkets.First(m => m.Kind == "DAR_A1ST3").Selections.First(s => s.Name == "O").Probability;
+                double probFirst3OverA = game.StringMarkets.First(m => m.Kind == DartsConstants.DAR_A1ST3).Selections.First(s => s.Name == "O").Probability;
                 double nineDartProbA = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 2).Sum(x => x.Probability);
                 double condFirstA = (1.0 - nineDartProbA) > 1e-12 ? Math.Clamp((probFirst3OverA - nineDartProbA) / (1.0 - nineDartProbA), 0, 1) : probFirst3OverA;
                 game.PlayerAFirst3Over100 = (decimal)randomNumbers[4] < Math.Round((decimal)condFirstA, 6, MidpointRounding.AwayFromZero);
@@ -450,32 +441,32 @@ public static class DartsGameFactory
 
             // Under/Over (Standard Darts specific)
             // conditional on non-nine and non-comax
-            double probUnder = game.StringMarkets.First(m => m.Kind == "DAR_COUO").Selections.First(s => s.Name == "U").Probability;
+            double probUnder = game.StringMarkets.First(m => m.Kind == DartsConstants.DAR_COUO).Selections.First(s => s.Name == "U").Probability;
             // Under is divided by the non-nine, non-170 mass so the draw is conditional on this
             // branch.
             double condUnder = probNonNineDenom > 1e-12 ? Math.Clamp(probUnder / probNonNineDenom, 0, 1) : probUnder;
             checkoutRange = (decimal)randomNumbers[1] < Math.Round((decimal)condUnder, 6, MidpointRounding.AwayFromZero) ? "U" : "O";
 
             // Colour conditional on non-nine and non-comax
-            double probRed = game.StringMarkets.First(m => m.Kind == "DAR_COCOLOUR").Selections.First(s => s.Name == "RED").Probability;
+            double probRed = game.StringMarkets.First(m => m.Kind == DartsConstants.DAR_COCOLOUR).Selections.First(s => s.Name == "RED").Probability;
             // The nine-dart share built into RED is removed before conditioning, since it cannot
             // occur here.
             double condRed = probNonNineDenom > 1e-12 ? Math.Clamp((probRed - probNineDart) / probNonNineDenom, 0, 1) : probRed;
             checkoutColour = (decimal)randomNumbers[2] < Math.Round((decimal)condRed, 6, MidpointRounding.AwayFromZero) ? "RED" : "GREEN";
 
             // First 3 Overs (PlayerA then PlayerB)
-            double probFirst3OverA = game.StringMarkets.First(m => m.Kind == "DAR_A1ST3").Selections.First(s => s.Name == "O").Probability;
+            double probFirst3OverA = game.StringMarkets.First(m => m.Kind == DartsConstants.DAR_A1ST3).Selections.First(s => s.Name == "O").Probability;
             double nineDartProbA = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 2).Sum(x => x.Probability);
             double condFirstA = (1.0 - nineDartProbA) > 1e-12 ? Math.Clamp((probFirst3OverA - nineDartProbA) / (1.0 - nineDartProbA), 0, 1) : probFirst3OverA;
             game.PlayerAFirst3Over100 = (decimal)randomNumbers[4] < Math.Round((decimal)condFirstA, 6, MidpointRounding.AwayFromZero);
 
-            double probFirst3OverB = game.StringMarkets.First(m => m.Kind == "DAR_B1ST3").Selections.First(s => s.Name == "O").Probability;
+            double probFirst3OverB = game.StringMarkets.First(m => m.Kind == DartsConstants.DAR_B1ST3).Selections.First(s => s.Name == "O").Probability;
             double nineDartProbB = game.Probabilities.Where(x => x.Na == 3 && x.Nb == 3).Sum(x => x.Probability);
             double condFirstB = (1.0 - nineDartProbB) > 1e-12 ? Math.Clamp((probFirst3OverB - nineDartProbB) / (1.0 - nineDartProbB), 0, 1) : probFirst3OverB;
             game.PlayerBFirst3Over100 = (decimal)randomNumbers[5] < Math.Round((decimal)condFirstB, 6, MidpointRounding.AwayFromZero);
 
             // 180 count conditional on non-nine
-            var market180 = game.StringMarkets.First(m => m.Kind == "DAR_180S");
+            var market180 = game.StringMarkets.First(m => m.Kind == DartsConstants.DAR_180S);
             double prob180_0 = market180.Selections.First(s => s.Name == "0").Probability;
             double prob180_1 = market180.Selections.First(s => s.Name == "1").Probability;
             double cond180_0 = probNonNine > 1e-12 ? Math.Clamp(prob180_0 / probNonNine, 0, 1) : 0;
@@ -575,18 +566,17 @@ public static class DartsGameFactory
         {
             switch (market.Kind)
             {
-                case "DAR_WINNER":
+                case DartsConstants.DAR_WINNER:
                     foreach (var sel in market.Selections)
                     {
-                        var key = sel.Name;
                         // Selection "1" or "2" is compared with the winner number as text. Every
                         // other selection, the loser, gets position 2.
-                        sel.ResultPosition = key == game.Winner.ToString()
+                        sel.ResultPosition = sel.Name == game.Winner.ToString()
                             ? 1
                             : 2;
                     }
                     break;
-                case "DAR_NINE":
+                case DartsConstants.DAR_NINE:
                     {
                         // This reads the visit counts after the sequence adjustment above, so a
                         // picked sequence's length decides the nine-darter result.
@@ -601,19 +591,19 @@ public static class DartsGameFactory
                         }
                         break;
                     }
-                case "DAR_COCOLOUR":
+                case DartsConstants.DAR_COCOLOUR:
                     foreach (var sel in market.Selections)
                     {
                         sel.ResultPosition = sel.Name == game.CheckoutColour ? 1 : 2;
                     }
                     break;
-                case "DAR_COUO":
+                case DartsConstants.DAR_COUO:
                     foreach (var sel in market.Selections)
                     {
                         sel.ResultPosition = sel.Name == game.CheckoutRange ? 1 : 2;
                     }
                     break;
-                case "DAR_WINCOUO":
+                case DartsConstants.DAR_WINCOUO:
                     // This builds names like "1U" or "2O" to match the DAR_WINCOUO selections.
                     var winRange = $"{game.Winner}{game.CheckoutRange}";
                     foreach (var sel in market.Selections)
@@ -621,14 +611,14 @@ public static class DartsGameFactory
                         sel.ResultPosition = sel.Name == winRange ? 1 : 2;
                     }
                     break;
-                case "DAR_180S":
+                case DartsConstants.DAR_180S:
                     var pResult = game.OneEightyCount >= 2 ? "2+" : game.OneEightyCount.ToString();
                     foreach (var sel in market.Selections)
                     {
                         sel.ResultPosition = sel.Name == pResult ? 1 : 2;
                     }
                     break;
-                case "DAR_A1ST3":
+                case DartsConstants.DAR_A1ST3:
                     foreach (var sel in market.Selections)
                     {
                         sel.ResultPosition = (sel.Name == "O" && game.PlayerAFirst3Over100) ||
@@ -637,7 +627,7 @@ public static class DartsGameFactory
                             : 2;
                     }
                     break;
-                case "DAR_B1ST3":
+                case DartsConstants.DAR_B1ST3:
                     foreach (var sel in market.Selections)
                     {
                         sel.ResultPosition = (sel.Name == "O" && game.PlayerBFirst3Over100) ||
