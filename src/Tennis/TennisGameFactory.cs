@@ -15,7 +15,7 @@ public static class TennisGameFactory
     /// Toggled on every tie-break sequence, so consecutive sequences alternate between mirrored and
     /// unmirrored court positions. Shared static state with no locking.
     /// </summary>
-    private static bool _cameraPostion;
+    private static bool _cameraPosition;
     /// <summary>
     /// Order matters: selection Ids and Order in the score market follow this list, and settlement
     /// walks cumulative probability in this order.
@@ -137,7 +137,7 @@ public static class TennisGameFactory
         // Market 1: Score (primary market)
         var scoreMarket = new StringMarket
         {
-            Kind = "TEN_Score"
+            Kind = TennisConstants.TEN_SCORE
         };
 
         var order = 1;
@@ -165,7 +165,7 @@ public static class TennisGameFactory
                 Name = selectionName,
                 Probability = prob,
                 Price = MarketDefinition.CalculatePricePredetermined(prob,
-                    StringOverrounder.GetOverround("TEN_Score")),
+                    StringOverrounder.GetOverround(TennisConstants.TEN_SCORE)),
                 ResultPosition = 0,
                 Order = order
             });
@@ -181,7 +181,7 @@ public static class TennisGameFactory
         // Market 2: Match Winner (derived from score)
         var winnerMarket = new StringMarket
         {
-            Kind = "TEN_Winner"
+            Kind = TennisConstants.TEN_WINNER
         };
         // Each name must exactly match a score selection. A misspelled name contributes nothing,
         // and no error is raised.
@@ -208,7 +208,7 @@ public static class TennisGameFactory
         // Market 3: Total (Under/Over 8.5 games)
         var totalMarket = new StringMarket
         {
-            Kind = "TEN_TotalUO"
+            Kind = TennisConstants.TEN_TOTALUO
         };
         // Under 8.5 means at most 8 games. 6-2 has 8 games; 6-3 has 9 and belongs to Over.
         MarketRounding.AddDerivedSelection(totalMarket, "U", new[]
@@ -234,7 +234,7 @@ public static class TennisGameFactory
         // Market 4: Margin (score difference -> exact match to Score market)
         var marginMarket = new StringMarket
         {
-            Kind = "TEN_Margin"
+            Kind = TennisConstants.TEN_MARGIN
         };
         // Group scores by margin from Score market and add derived selections
         var marginGroups = scoreMarket.Selections
@@ -261,7 +261,7 @@ public static class TennisGameFactory
         // Market 5: First Point by Player (6:0 and 0:6 pure probabilities + games-share for all other scores)
         var firstPointMarket = new StringMarket
         {
-            Kind = "TEN_FirstPoint"
+            Kind = TennisConstants.TEN_FIRSTPOINT
         };
         // Expected games won by each player, weighted by score probability
         double gamesA = 0;
@@ -395,15 +395,15 @@ public static class TennisGameFactory
         fullSequence.Add(winner); // Game-winning point
 
         // Getting the position information for the points
-        var flipPosition = _cameraPostion;
-        _cameraPostion = !_cameraPostion;
+        var flipPosition = _cameraPosition;
+        _cameraPosition = !_cameraPosition;
         for (var i = 0; i < fullSequence.Count; i++)
         {
             var point = new TiebreakerPoint
             {
-                Server = _positionInfo[i % 12].Server,
+                Server = _positionInfo[i % _positionInfo.Length].Server,
                 Scorer = fullSequence[i],
-                Location = Flip(flipPosition, _positionInfo[i % 12].Position)
+                Location = Flip(flipPosition, _positionInfo[i % _positionInfo.Length].Position)
             };
             sequence.Add(point);
         }
@@ -411,11 +411,11 @@ public static class TennisGameFactory
         return sequence;
     }
 
-    private static string Flip(bool cameraPostion, string position)
+    private static string Flip(bool cameraPosition, string position)
     {
         // When the flag is true the position is kept as is. When false, left and right are
         // swapped.
-        if (cameraPostion)
+        if (cameraPosition)
             return position;
 
         return position switch
@@ -519,7 +519,7 @@ public static class TennisGameFactory
         // settle consistently.
         randomNumbers = MarketRounding.SnapToSixDp(randomNumbers);
         // Step 1: Determine score from random number using cumulative probability
-        var scoreMarket = markets.FirstOrDefault(m => m.Kind == "TEN_Score");
+        var scoreMarket = markets.FirstOrDefault(m => m.Kind == TennisConstants.TEN_SCORE);
         if (scoreMarket == null)
             throw new ArgumentException("TEN_Score market not found or has no selections");
         if (!scoreMarket.Selections.Any())
@@ -562,7 +562,7 @@ public static class TennisGameFactory
 
 
         // Step 2: Set Winner market result based on score (6 or 7 = winner)
-        var winnerMarket = markets.FirstOrDefault(m => m.Kind == "TEN_Winner");
+        var winnerMarket = markets.FirstOrDefault(m => m.Kind == TennisConstants.TEN_WINNER);
         if (winnerMarket != null)
         {
             foreach (var selection in winnerMarket.Selections)
@@ -575,7 +575,7 @@ public static class TennisGameFactory
         }
 
         // Step 3: Set Total market result based on total games played
-        var totalMarket = markets.FirstOrDefault(m => m.Kind == "TEN_TotalUO");
+        var totalMarket = markets.FirstOrDefault(m => m.Kind == TennisConstants.TEN_TOTALUO);
         if (totalMarket != null)
         {
             var totalGames = finalScoreA + finalScoreB;
@@ -589,7 +589,7 @@ public static class TennisGameFactory
         }
 
         // Step 4: Set Margin market result based on score difference
-        var marginMarket = markets.FirstOrDefault(m => m.Kind == "TEN_Margin");
+        var marginMarket = markets.FirstOrDefault(m => m.Kind == TennisConstants.TEN_MARGIN);
         if (marginMarket != null)
         {
             var margin = Math.Abs(finalScoreA - finalScoreB);
@@ -603,7 +603,7 @@ public static class TennisGameFactory
         }
 
         // Step 5: First Point market result
-        var firstPointMarket = markets.FirstOrDefault(m => m.Kind == "TEN_FirstPoint");
+        var firstPointMarket = markets.FirstOrDefault(m => m.Kind == TennisConstants.TEN_FIRSTPOINT);
         if (firstPointMarket != null)
         {
             int firstPointWinner;
