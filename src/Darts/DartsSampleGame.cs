@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using CaldeLor.Sports.Games.Darts;
 
 namespace CaldeLor.Sports.Games.Darts
 {

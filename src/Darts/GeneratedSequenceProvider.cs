@@ -1,5 +1,3 @@
-using CaldeLor.Sports.Games.Darts;
-
 namespace CaldeLor.Sports.Games.Darts;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using CaldeLor.Sports.Games.Darts;
 
 namespace CaldeLor.Sports.Games.Darts;
 
